@@ -1,0 +1,15 @@
+namespace PRIBEVIO.E6.TruSimAPI.MessagesFromE6
+{
+    /// <summary>
+    /// Each name is an outgoing command that E6 acknowledges with an ACK.
+    /// </summary>
+    internal enum ACKCommands
+    {
+        SetBallTrajectory,
+        SetBallData,
+        SetClubData,
+        SetConfigData,
+        SendShot,
+        UpdateShotData
+    }
+}
