@@ -6,7 +6,7 @@ using PRIBEVIO.E6.Players;
 using PRIBEVIO.E6.RangeAPI;
 using PRIBEVIO.E6.TruSimAPI;
 using PRIBEVIO.SDK;
-using PRIBEVIO.SDK.FlightEquation;
+using static PRIBEVIO.SDK.FlightEquation;
 
 namespace PRIBEVIO.E6
 {
@@ -25,7 +25,7 @@ namespace PRIBEVIO.E6
       private volatile bool disposed;
       private readonly RangeAPI.InteropHandler handlerE6Range;
       private readonly TruSimAPI.InteropHandler handlerE6TruSim;
-      private readonly GameState.GameState stateMachine;
+      private readonly GameState stateMachine;
 
       /// <summary>
       /// Upper-case trimmed guids of players still waiting for an add confirmation from the
@@ -42,7 +42,7 @@ namespace PRIBEVIO.E6
       {
          this.playerDataSource = playerDataSource;
          this.facade = facade;
-         this.stateMachine = new GameState.GameState(this.playerDataSource, gameInProgressChanged);
+         this.stateMachine = new GameState(this.playerDataSource, gameInProgressChanged);
          this.handlerE6Range = new RangeAPI.InteropHandler(this.stateMachine, this.playerDataSource, OnE6ConfirmedPlayerAdded);
          this.handlerE6TruSim = new PRIBEVIO.E6.TruSimAPI.InteropHandler(this.stateMachine);
          this.truSimConnection = new TruSimAPI.Connection(e6ProcessManager, this.handlerE6TruSim, this.OnTruSimAPIConnected);
@@ -96,7 +96,7 @@ namespace PRIBEVIO.E6
       }
       public bool ReloadCourse()
       {
-         string courseName = this.stateMachine.CurrentGame.Course?.Params.CourseName;
+         string courseName = this.stateMachine.CurrentGame?.Course.Params.CourseName;
          if (!string.IsNullOrWhiteSpace(courseName))
          {
             this.rangeApiConnection.LoadCourse(courseName);

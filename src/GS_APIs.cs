@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using PRIBEVIO.E6.Foresight;
-using PRIBEVIO.E6.GameState;
 using PRIBEVIO.E6.Players;
 using PRIBEVIO.E6.RangeAPI;
 using PRIBEVIO.SDK;

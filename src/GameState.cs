@@ -1,8 +1,8 @@
 using PRIBEVIO.E6.Foresight.MessagesToForesight;
 using PRIBEVIO.E6.Players;
-using PRIBEVIO.E6.RangeAPI.MessagesFromE6.Callbacks;
-using PRIBEVIO.E6.RangeAPI.MessagesFromE6.Notifications;
-using PRIBEVIO.E6.TruSimAPI.MessagesFromE6.DetailsSimCommand;
+using static PRIBEVIO.E6.RangeAPI.MessagesFromE6.Callbacks;
+using static PRIBEVIO.E6.RangeAPI.MessagesFromE6.Notifications;
+using static PRIBEVIO.E6.TruSimAPI.MessagesFromE6.DetailsSimCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -298,7 +298,7 @@ namespace PRIBEVIO.E6
 				ShotInProgress.TruSimShot = truSimShot;
 		}
 
-		private class ForesightSession
+		internal class ForesightSession
 		{
 			public readonly string FSXLoggedInToken;
 			public readonly string FSXSessionToken;
@@ -370,6 +370,9 @@ namespace PRIBEVIO.E6
 				}
 
 				player.Session.Data.AddShot(shot.HoleNumber, shot.TruSimShot.Details.TotalDistance);
+				// A shot that ended in the hole counts the hole's score against par.
+				if (shot.Report.Data.endedInHole)
+					player.Session.Data.AddHoleScore(shot.Report.Data.segmentScore);
 
 				// ShotNumber is incremented only after both uploads, so an exception keeps the
 				// same number for the next shot.

@@ -122,9 +122,11 @@ namespace PRIBEVIO.E6
 
             internal static void Normalize(ref Vec3 vec3)
             {
-                // A zero wind vector makes the length 0, which gives an infinite inverse and NaN
-                // components, and those NaNs flow into the wind angle.
-                var inverseLength = 1d / Math.Sqrt(vec3.X * vec3.X + vec3.Y * vec3.Y + vec3.Z * vec3.Z);
+                // A zero wind vector (a calm course) stays as it is: it has no direction, and its
+                // inverse length would turn every component into NaN.
+                var length = Math.Sqrt(vec3.X * vec3.X + vec3.Y * vec3.Y + vec3.Z * vec3.Z);
+                if (length == 0) return;
+                var inverseLength = 1d / length;
                 vec3.X *= inverseLength;
                 vec3.Y *= inverseLength;
                 vec3.Z *= inverseLength;

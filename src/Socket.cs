@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 
-namespace PRIBEVIO.E6
+namespace PRIBEVIO.E6.Net
 {
 	/// <summary>
 	/// Wraps a TCP socket; any failure disposes it, so Connect must be called again before the next

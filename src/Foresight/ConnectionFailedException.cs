@@ -56,7 +56,7 @@ namespace PRIBEVIO.E6.Foresight
                 if (otherCall != null)
                 {
                     string dummy;
-                    if (!otherCall.Run(out dummy))
+                    if (!otherCall.Run(out dummy, sessionID))
                     {
                         return false;
                     }

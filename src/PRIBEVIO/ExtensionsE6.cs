@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using PRIBEVIO.E6.ExtensionsStandAloneE6;
 using PRIBEVIO.E6.Foresight.MessagesToForesight;
-using PRIBEVIO.E6.Foresight.MessagesTypes;
-using PRIBEVIO.E6.GameState;
+using static PRIBEVIO.E6.GameState;
 using PRIBEVIO.E6.Players;
 using PRIBEVIO.E6.RangeAPI;
 using PRIBEVIO.SDK;
@@ -17,10 +15,11 @@ namespace PRIBEVIO
       internal static void AddHoleScore(this EndSession pThis, double diff)
       {
          // The difference is truncated toward zero, so 1.9 counts as a bogey and -0.5 as a par;
-         // anything beyond -2..2 falls to the default and is not counted.
+         // anything beyond -3..2 falls to the default and is not counted.
          switch ((int)diff)
          {
-            case -2: pThis.Albatrosses++; break;
+            case -3: pThis.Albatrosses++; break;
+            case -2: pThis.Eagles++; break;
             case -1: pThis.Birdies++; break;
             case 0: pThis.Pars++; break;
             case 1: pThis.Bogeys++; break;
@@ -82,15 +81,15 @@ namespace PRIBEVIO
       }
 
       /// <summary>
-      /// A player counts as signed in only with both a guid and a token, and a token past its
-      /// expiry is still accepted for two days.
+      /// A player counts as signed in only with both a guid and a token, and only while the token
+      /// has more than two days left.
       /// </summary>
       static bool E6IsAuthenticated(this IPlayer player)
       {
          if (string.IsNullOrWhiteSpace(player.E6Guid)) return false;
          if (string.IsNullOrWhiteSpace(player.E6SecurityToken)) return false;
          // DateTime.Now is local time, so the parsed expiry is compared in local time as well.
-         if (player.E6SecurityTokenExpiration < DateTime.Now - TimeSpan.FromDays(2.0)) return false;
+         if (player.E6SecurityTokenExpiration <= DateTime.Now + TimeSpan.FromDays(2.0)) return false;
          return true;
       }
 

@@ -1,9 +1,9 @@
 using PRIBEVIO.E6.Players;
 using PRIBEVIO.E6.RangeAPI;
 using PRIBEVIO.E6.RangeAPI.MessagesFromE6;
-using PRIBEVIO.E6.RangeAPI.MessagesFromE6.Callbacks;
-using PRIBEVIO.E6.RangeAPI.MessagesFromE6.Notifications;
-using PRIBEVIO.E6.RangeAPI.MessagesFromE6.Responses;
+using static PRIBEVIO.E6.RangeAPI.MessagesFromE6.Callbacks;
+using static PRIBEVIO.E6.RangeAPI.MessagesFromE6.Notifications;
+using static PRIBEVIO.E6.RangeAPI.MessagesFromE6.Responses;
 using Newtonsoft.Json;
 using System;
 

@@ -52,9 +52,9 @@ namespace PRIBEVIO.E6.Foresight.ServerCalls
 
         /// <summary>
         /// Connection failures throw ConnectionFailedException; other HTTP errors return false with
-        /// successResult null.
+        /// successResult null. A retry passes the session token of the session it replays in.
         /// </summary>
-        internal bool Run(out string successResult)
+        internal bool Run(out string successResult, string sessionToken = null)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace PRIBEVIO.E6.Foresight.ServerCalls
 
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
                 {
-                    string toWrite = WriteToRequestStream.Replace(SessionTokenPlaceholder, SessionToken);
+                    string toWrite = WriteToRequestStream.Replace(SessionTokenPlaceholder, sessionToken ?? SessionToken);
                     streamWriter.Write(toWrite);
                 }
 
