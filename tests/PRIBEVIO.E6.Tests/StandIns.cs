@@ -51,6 +51,16 @@ namespace PRIBEVIO.E6.Tests
         /// </summary>
         public static StandIn E6() => new StandIn(Program("E6Connect"), "listening on 127.0.0.1:2484");
 
+        /// <summary>
+        /// A second E6 stand-in, waiting for the running one to free its ports.
+        /// </summary>
+        public static StandIn E6Waiting()
+        {
+            var next = new StandIn(Program("E6Connect"), "2484 busy");
+            next.WaitFor("2483 busy");
+            return next;
+        }
+
         public static StandIn Web() => new StandIn(Program("WebServices"), "stand-in ready");
 
         public bool Exited => process.HasExited;
@@ -100,17 +110,23 @@ namespace PRIBEVIO.E6.Tests
 
         public static StandIn Ensure()
         {
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:8888");
-            if (running != null && !running.Exited) return running;
-            running = StandIn.Web();
-            AppDomain.CurrentDomain.ProcessExit += (_, _) => running?.Dispose();
-            return running;
+            lock (typeof(Web))
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:8888");
+                if (running != null && !running.Exited) return running;
+                running = StandIn.Web();
+                AppDomain.CurrentDomain.ProcessExit += (_, _) => running?.Dispose();
+                return running;
+            }
         }
 
         public static void Stop()
         {
-            running?.Dispose();
-            running = null;
+            lock (typeof(Web))
+            {
+                running?.Dispose();
+                running = null;
+            }
         }
 
         /// <summary>
@@ -162,8 +178,14 @@ namespace PRIBEVIO.E6.Tests
             using (Players.Lock(out var list)) return list.Last();
         }
 
+        /// <summary>
+        /// What the test does between the failure and the host's retry.
+        /// </summary>
+        public Action BeforeRetry;
+
         public void ForesightConnectionFailed(ConnectionFailedException error)
         {
+            BeforeRetry?.Invoke();
             lock (Retries) Retries.Add(error.Retry());
         }
 
