@@ -18,7 +18,10 @@ namespace Example
         public event Action DataChanged;
         public event Action<Player> PlayerAdded;
         public event Action<Player> PlayerDeleted;
-        public event Action<Player> PlayerUpdated;
+        /// <summary>
+        /// This host never changes a player once added.
+        /// </summary>
+        public event Action<Player> PlayerUpdated { add { } remove { } }
 
         /// <summary>
         /// The message shown to the user when the last Add failed to sign the player in to E6.

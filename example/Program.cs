@@ -83,7 +83,10 @@ namespace Example
                         LocalPlayerName = Rest(at + 3),
                     };
                     var result = players.Add(data, words[at]);
-                    Console.WriteLine("host: add " + data.LocalPlayerName + ": " + result + (result == AddPlayerResult.E6UpsertFailed ? " - " + players.LastError : ""));
+                    string added = null;
+                    if (result == AddPlayerResult.Success)
+                        using (players.Lock(out var list)) added = " (E6 id " + list.Last().E6Guid + ")";
+                    Console.WriteLine("host: add " + data.LocalPlayerName + ": " + result + (result == AddPlayerResult.E6UpsertFailed ? " - " + players.LastError : added));
                     break;
                 case "remove":
                     Player player;
@@ -113,7 +116,7 @@ namespace Example
             }
         }
 
-        private static void Report<T>(WebE6.Response<T> response) where T : WebE6.API.Responses.CreateOrLogin
+        private static void Report(WebE6.Response<WebE6.API.Responses.CreateOrLogin> response)
         {
             Console.WriteLine(response.Successful
                 ? "host: signed up, account " + response.ResponseSuccess.id

@@ -128,6 +128,9 @@ namespace PRIBEVIO.E6
             }
             lock (connectingLock)
             {
+               // A disconnect can start a second loop while one is connecting; once one has
+               // connected, the other must not connect the live socket again, which drops it.
+               if (authenticated && !disconnected) return;
                authenticated = false;
                // Get local IP addresses
                var connectAsEndPoints = new List<IPEndPoint>() { new IPEndPoint(IPAddress.Loopback, this.port) };

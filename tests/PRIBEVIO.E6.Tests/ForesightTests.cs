@@ -114,7 +114,7 @@ namespace PRIBEVIO.E6.Tests
             Host.BeforeRetry = () => Web.Ensure();
             Send(Game.Setup(ann.E6Guid));
             Send(Game.Finished(ann.E6Guid, "r1", 250));
-            WebStandIn.WaitFor("POST /api/session/play/end ");
+            for (int i = 0; i < 200 && Host.Retries.Count == 0; i++) Thread.Sleep(50);
 
             lock (Host.Retries) Assert.Equal(new[] { true }, Host.Retries);
             Assert.Single(Received("/api/session/play/start"));
