@@ -38,6 +38,8 @@ namespace PRIBEVIO.E6.Tests
             ann ??= Host.AddFull(Web.NewFullAccount(), "Ann");
             bo ??= Host.AddFull(Web.NewFullAccount(), "Bo");
             Send(Game.CourseSelected, Game.Started(ann.E6Guid, bo.E6Guid), Game.Environment(), Game.Round(round));
+            // The round's sessions are opened before E6 sets up its first shot.
+            WebStandIn.WaitFor("POST /api/session/play/start ", 2);
         }
 
         private void Play(Player player, string round, double distance, int holeIndex = 0, bool endedInHole = false, double segmentScore = 0)
@@ -81,7 +83,7 @@ namespace PRIBEVIO.E6.Tests
             StartRound("r1");
             Play(ann, "r1", 250);
             E6.Send(Game.Round("r2"));
-            WebStandIn.WaitFor("POST /api/session/play/end ", 2);
+            WebStandIn.WaitFor("POST /api/session/play/start ", 4);
             Play(ann, "r2", 240);
 
             var shots = Received("/api/shot/play");
@@ -109,7 +111,6 @@ namespace PRIBEVIO.E6.Tests
         public void UnreachableForesightIsReportedAndRetriedInAFreshSession()
         {
             StartRound("r1");
-            WebStandIn.WaitFor("POST /api/session/play/start ", 2);
             Web.Stop();
             Host.BeforeRetry = () => Web.Ensure();
             Send(Game.Setup(ann.E6Guid));
