@@ -19,7 +19,15 @@ namespace PRIBEVIO.E6.Tests
             Web.Ensure();
             E6 = StandIn.E6();
             Host = new Host();
-            WaitConnected(E6);
+            try
+            {
+                WaitConnected(E6);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         protected static void WaitConnected(StandIn e6)
@@ -44,8 +52,14 @@ namespace PRIBEVIO.E6.Tests
 
         public void Dispose()
         {
-            Host.Dispose();
-            E6.Dispose();
+            try
+            {
+                Host.Dispose();
+            }
+            finally
+            {
+                E6.Dispose();
+            }
         }
     }
 

@@ -38,8 +38,9 @@ namespace PRIBEVIO.E6.Tests
             ann ??= Host.AddFull(Web.NewFullAccount(), "Ann");
             bo ??= Host.AddFull(Web.NewFullAccount(), "Bo");
             Send(Game.CourseSelected, Game.Started(ann.E6Guid, bo.E6Guid), Game.Environment(), Game.Round(round));
-            // The round's sessions are opened before E6 sets up its first shot.
+            // The round's sessions are opened, and their answers read, before E6 sets up a shot.
             WebStandIn.WaitFor("POST /api/session/play/start ", 2);
+            Thread.Sleep(500);
         }
 
         private void Play(Player player, string round, double distance, int holeIndex = 0, bool endedInHole = false, double segmentScore = 0)
