@@ -31,7 +31,16 @@ namespace PRIBEVIO.E6.Tests
             process = Process.Start(start);
             process.OutputDataReceived += (_, e) => { if (e.Data != null) lock (lines) { lines.Add(e.Data); Monitor.PulseAll(lines); } };
             process.BeginOutputReadLine();
-            WaitFor(waitFor);
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Dispose();
+            try
+            {
+                WaitFor(waitFor);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public static string Root { get; } = FindRoot();
@@ -57,7 +66,15 @@ namespace PRIBEVIO.E6.Tests
         public static StandIn E6Waiting()
         {
             var next = new StandIn(Program("E6Connect"), "2484 busy");
-            next.WaitFor("2483 busy");
+            try
+            {
+                next.WaitFor("2483 busy");
+            }
+            catch
+            {
+                next.Dispose();
+                throw;
+            }
             return next;
         }
 
@@ -96,7 +113,13 @@ namespace PRIBEVIO.E6.Tests
 
         public void Dispose()
         {
-            if (!process.HasExited) process.Kill();
+            try
+            {
+                process.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
             process.WaitForExit();
         }
     }
@@ -114,9 +137,7 @@ namespace PRIBEVIO.E6.Tests
             {
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:8888");
                 if (running != null && !running.Exited) return running;
-                running = StandIn.Web();
-                AppDomain.CurrentDomain.ProcessExit += (_, _) => running?.Dispose();
-                return running;
+                return running = StandIn.Web();
             }
         }
 
