@@ -18,7 +18,7 @@ namespace PRIBEVIO.E6.Tests
         private void ReadyForShot(string environment)
         {
             Send(Game.CourseSelected, Game.Started(), environment, Game.Round("r1"), Game.Setup("p1", windSpeed: 10), Game.Arm);
-            for (int i = 0; i < 100 && !(Host.DataManager.GameInProgress && E6.Lines("").Length > 0); i++) Thread.Sleep(50);
+            for (int i = 0; i < 100 && !Host.DataManager.GameInProgress; i++) Thread.Sleep(50);
             Thread.Sleep(500);
         }
 

@@ -24,7 +24,7 @@ namespace PRIBEVIO.E6.Tests
         private readonly Process process;
         private readonly List<string> lines = new List<string>();
 
-        private StandIn(string program, string waitFor)
+        private StandIn(string program, params string[] waitFor)
         {
             var start = new ProcessStartInfo(program) { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
             start.Environment.Remove("HTTPS_PROXY");
@@ -34,7 +34,7 @@ namespace PRIBEVIO.E6.Tests
             AppDomain.CurrentDomain.ProcessExit += (_, _) => Dispose();
             try
             {
-                WaitFor(waitFor);
+                foreach (string text in waitFor) WaitFor(text);
             }
             catch
             {
@@ -63,20 +63,7 @@ namespace PRIBEVIO.E6.Tests
         /// <summary>
         /// A second E6 stand-in, waiting for the running one to free its ports.
         /// </summary>
-        public static StandIn E6Waiting()
-        {
-            var next = new StandIn(Program("E6Connect"), "2484 busy");
-            try
-            {
-                next.WaitFor("2483 busy");
-            }
-            catch
-            {
-                next.Dispose();
-                throw;
-            }
-            return next;
-        }
+        public static StandIn E6Waiting() => new StandIn(Program("E6Connect"), "2484 busy", "2483 busy");
 
         public static StandIn Web() => new StandIn(Program("WebServices"), "stand-in ready");
 
