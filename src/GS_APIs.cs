@@ -155,9 +155,9 @@ namespace PRIBEVIO.E6
                   SendMessage("{\"Type\": \"Handshake\"}", false);
                   Task.Run(ReadLoop);
                   while (!authenticated && !disconnected) Thread.Sleep(100);
-                  // A disconnect during the handshake skips the remaining endpoints and goes back
-                  // to the outer retry loop.
-                  if (disconnected) break;
+                  // A disconnect during the handshake ends this loop: the disconnect has started a
+                  // fresh one.
+                  if (disconnected) return;
                   Console.WriteLine(TypeFullName + " Connected");
                   this.onConnected?.Invoke();
                   return;
@@ -203,8 +203,9 @@ namespace PRIBEVIO.E6
          var encoder = new MessageEncoder(message.Length + nullTerminatorSize);
          encoder.Write(message);
          string error;
-         // A failed send is handled the same way as a dropped connection.
-         if (!socket.Send(encoder.GetBuffer(), out error))
+         // A failed send disposes the socket, so on a live connection the read loop reports the
+         // disconnect; only a send with no connection starts a connect loop itself.
+         if (!socket.Send(encoder.GetBuffer(), out error) && disconnected)
             OnDisconnected(error);
       }
 
@@ -238,7 +239,17 @@ namespace PRIBEVIO.E6
                if (buffer[index] != 0)
                   continue;
                var message = Encoding.ASCII.GetString(buffer, baseIndex, index - baseIndex);
-               HandleMessage(message);
+               try
+               {
+                  HandleMessage(message);
+               }
+               catch (Exception e)
+               {
+                  // A message that cannot be handled is logged and skipped, so the ones after it
+                  // still are.
+                  Console.WriteLine(TypeFullName + " could not handle message: " + message + " - " + e);
+                  AppBase.TryToBreak(e);
+               }
                baseIndex = index + 1;
             }
 
@@ -268,7 +279,7 @@ namespace PRIBEVIO.E6
       {
          if (Config.Shared.PrintAllE6APIMessages)
             Console.WriteLine("============================" + GetType() + " message received: " + message);
-         // Every message must be JSON with a Type property, or this throws on the read thread.
+         // Every message must be JSON with a Type property, or this throws to the read loop.
          var m = JObject.Parse(message);
          var type = ((object)m.Property("Type").Value).ToString();
 
@@ -288,9 +299,11 @@ namespace PRIBEVIO.E6
             }
             case "Authentication":
                // The value in Success decides whether ConnectLoop reports the connection as
-               // established.
+               // established; a refused one is closed, so the read loop reports the disconnect
+               // and a fresh connect loop tries again.
                authenticated = m.Property("Success").Value.ToObject<bool>();
                AssertRT.IsTrue(authenticated, "Why is our authentication to a known local process failing??");
+               if (!authenticated) socket.Dispose();
                return;
             case "PongResponse":
                AssertRT.AreEqual("Success", ((object)JObject.Parse(message).Property("Result").Value).ToString());

@@ -245,8 +245,9 @@ namespace PRIBEVIO.E6
 			public ReportShotUpdate Finalize
 			{
 				get { return _Finalize; }
-				// The spin wait is outside the lock so that SetTruSimShot, which needs this lock,
-				// can still land; if the TruSim shot never arrives this setter never returns.
+				// The spin wait is outside this lock and the caller's shots lock, so that
+				// SetTruSimShot, which needs both, can still land; if the TruSim shot never arrives
+				// this setter never returns.
 				set
 				{
 					// wait for all data (technically, we have to shots, one from TruSim, one wrt Foresight, and one's getting destroyed,
@@ -258,8 +259,7 @@ namespace PRIBEVIO.E6
 					{
 						_Finalize = value;
 						AssertRT.AreEqual(PlayerID, _Finalize.player_id);
-						// Invoked under this lock, and the caller already holds shotsLock, so
-						// ShotComplete runs with both locks held.
+						// Invoked under this lock; ShotComplete takes shotsLock itself.
 						onComplete.Invoke(this);
 					}
 				}
@@ -543,6 +543,7 @@ namespace PRIBEVIO.E6
 		{
 			AssertRT.IsTrue(report.Data.finalized);
 
+			CurrentShotDetails found = null;
 			lock (shotsLock)
 			{
 				// search from latest to oldest
@@ -551,11 +552,14 @@ namespace PRIBEVIO.E6
 					var shot = currentShots[I];
 					if (shot.PlayerID == report.player_id && shot.Completed != null)
 					{
-						shot.Finalize = report;
-						return;
+						found = shot;
+						break;
 					}
 				}
 			}
+			// Set outside shotsLock: the setter waits for the TruSim shot, which SetTruSimShot
+			// stores under that lock.
+			if (found != null) found.Finalize = report;
 		}
 	}
 }

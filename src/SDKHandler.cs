@@ -27,9 +27,6 @@ namespace PRIBEVIO.E6
         public SDKHandler(PRIBEVIO.SDK.Device device, BallType ballType, Func<Device, Environment> getEnvironmentCallback, Connection truSimConnection, GameState stateMachine)
         {
             this.device = device;
-            // Registering here means SDK callbacks can reach this instance before the rest of the
-            // fields below are assigned.
-            device.ShotHandler = this;
             this.ballType = ballType;
             this.getEnvironmentCallback = getEnvironmentCallback;
             this.truSimConnection = truSimConnection;
@@ -37,6 +34,8 @@ namespace PRIBEVIO.E6
             // Every new handler starts with no shot in progress, so the first launch is not
             // refused.
             currentShotHandler = null;
+            // Registered last, so SDK callbacks reach this instance only once its fields are set.
+            device.ShotHandler = this;
         }
 
         public void Dispose()
@@ -143,7 +142,7 @@ namespace PRIBEVIO.E6
                 var RelE6 = stateMachine.CurrentGame.TruSimEnvironment.Details.WindRelativeToCameraDirection;
                 Normalize(ref RelE6);
 
-                Console.WriteLine("Normalized RelE6:", RelE6);
+                Console.WriteLine("Normalized RelE6: {0}, {1}, {2}", RelE6.X, RelE6.Y, RelE6.Z);
 
                 // Passing X before Y measures the angle from the +Y axis toward +X, instead of
                 // from +X.
@@ -299,7 +298,7 @@ namespace PRIBEVIO.E6
         /// </summary>
         private readonly object sdkLock = new object();
 
-        private ISdkHandler currentShotHandler;
+        private volatile ISdkHandler currentShotHandler;
         private SDK.BallLaunch ballLaunch;
         private SDK.PuttBallData puttBallData;
         private SDK.PuttBallLaunch puttBallLaunch;
@@ -428,8 +427,8 @@ namespace PRIBEVIO.E6
                     currentShotHandler = new SimpleShotData(truSimConnection); // use simple shot data if angle is too low
                 }
                 // The putt data is reset to null here, so data left over from an earlier putt is
-                // never reused. If the downswing data arrives before the putt ball data, a null
-                // value is passed on.
+                // never reused. If the downswing data arrives before the putt ball data, no putt
+                // is sent.
                 this.puttBallLaunch = puttBallLaunch;
                 this.puttBallData = null;
             }
@@ -457,10 +456,14 @@ namespace PRIBEVIO.E6
                 {
                     return;
                 }
+                // A downswing with no accepted putt launch since the last shot, or before its putt
+                // ball data, has no putt to send.
+                if (currentShotHandler == null || puttBallData == null)
+                {
+                    return;
+                }
                 //let the state machine worry about deal with this variable
                 var evn = this.getEnvironmentCallback(this.device);
-                // This is called without the null check that OnSpinData makes. It depends on an
-                // accepted putt launch having set the handler first.
                 currentShotHandler.SDKCallbacksCompletePutt(truSimConnection, ballType, evn, SdkHandlerShotCompleted, puttBallData, puttBallLaunch, puttDownSwingData);
             }
         }

@@ -20,8 +20,10 @@ namespace PRIBEVIO.E6.Net
 			try
 			{
 				int result = wrapped.Receive(buffer, offset, maxRead, SocketFlags.None);
-				// Zero bytes from Receive means the peer closed the connection.
+				// Zero bytes from Receive means the peer closed the connection, so the socket is
+				// disposed as after any other failure.
 				disconnectedMessage = result > 0 ? "" : "Graceful shutdown from e6.";
+				if (result == 0) Dispose();
 				return result;
 			}
 			catch (Exception e)
@@ -70,6 +72,11 @@ namespace PRIBEVIO.E6.Net
 			// connection reuses it.
 			if (wrapped == null)
 				wrapped = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			else if (wrapped.Connected)
+			{
+				failMessage = "";
+				return true;
+			}
 
 			try
 			{

@@ -68,6 +68,7 @@ namespace PRIBEVIO
             case FSXLoginResponse.UserAccountWaitingActivation: return "User not activated";
             case FSXLoginResponse.PasswordNotMatching: return "Password not matching";
             case FSXLoginResponse.UnknownError: return "Unknown error has occured";
+            case FSXLoginResponse.EmptyError: return "Login failed without an error message";
          }
       }
 

@@ -106,8 +106,9 @@ namespace PRIBEVIO.E6.WebServices
 			}
 
 			/// <summary>
-			/// Success and error bodies are both JSON; any exception other than WebException
-			/// propagates, and Response and RawResponse stay inaccessible afterwards.
+			/// Success and error bodies are both JSON; any exception other than a WebException that
+			/// carries a response, such as a DNS or connect failure, propagates, and Response and
+			/// RawResponse stay inaccessible afterwards.
 			/// </summary>
 			public bool Run()
 			{
@@ -126,10 +127,8 @@ namespace PRIBEVIO.E6.WebServices
 					requestRun = true;
 					return true;
 				}
-				catch (WebException e)
+				catch (WebException e) when (e.Response != null)
 				{
-					// A WebException with no response, such as a DNS or connect failure, gives a
-					// null e.Response and throws NullReferenceException here.
 					rawResponse = new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
 					error = JsonConvert.DeserializeObject<TError>(rawResponse);
 					response = null;
@@ -169,7 +168,7 @@ namespace PRIBEVIO.E6.WebServices
 			where TResponse : class
 			where TError : class
 		{
-			public RequestAuthPost(string BaseURL, TRequest body) : base(BaseURL, body, WebRequestMethods.Http.Post)
+			public RequestAuthPost(string BaseURL, TRequest body) : this(BaseURL, body, WebRequestMethods.Http.Post)
 			{
 			}
 

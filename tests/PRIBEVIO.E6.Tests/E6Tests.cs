@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using PRIBEVIO.E6.Players;
 using Xunit;
@@ -68,6 +72,9 @@ namespace PRIBEVIO.E6.Tests
         [Fact]
         public void ConnectsAnswersPingsAndReconnectsToANewE6()
         {
+            // Messages that fail to parse are skipped; the pings after them are still answered.
+            E6.Send("{\"Type\":\"Handshake\"}");
+            E6.Send("{\"Type\":\"SimCommand\"}");
             E6.Send("{\"Type\":\"Ping\"}");
             E6.Send("{\"Type\":\"SimCommand\",\"SubType\":\"Ping\"}");
             E6.WaitFor("range> {\"Type\": \"Pong\"}");
@@ -149,6 +156,77 @@ namespace PRIBEVIO.E6.Tests
             E6.Send(Game.Menus);
             for (int i = 0; i < 100 && Host.DataManager.GameInProgress; i++) Thread.Sleep(50);
             lock (Host.GameInProgressChanges) Assert.Equal(new[] { true, false }, Host.GameInProgressChanges);
+        }
+    }
+
+    /// <summary>
+    /// The connection to E6 against the test's own end of the socket.
+    /// </summary>
+    public class ConnectionTests
+    {
+        private static string Read(Socket socket)
+        {
+            var message = new StringBuilder();
+            var one = new byte[1];
+            while (socket.Receive(one) == 1 && one[0] != 0) message.Append((char)one[0]);
+            return message.ToString();
+        }
+
+        [Fact]
+        public void ARefusedHandshakeIsTriedAgainOnANewConnection()
+        {
+            // The refused connections stay open on the test's side.
+            var range = new TcpListener(IPAddress.Loopback, 2484);
+            var connections = new List<Socket>();
+            range.Start();
+            try
+            {
+                using var e6 = StandIn.E6WithoutRange();
+                using var host = new Host();
+                for (int attempt = 0; attempt < 2; attempt++)
+                {
+                    var accepted = range.AcceptSocketAsync();
+                    Assert.True(accepted.Wait(5000), "no connection " + attempt);
+                    var socket = accepted.Result;
+                    connections.Add(socket);
+                    Assert.Contains("Handshake", Read(socket));
+                    socket.Send(Encoding.ASCII.GetBytes("{\"Type\":\"Handshake\",\"Challenge\":\"c\"}\0"));
+                    Assert.Contains("Challenge", Read(socket));
+                    socket.Send(Encoding.ASCII.GetBytes("{\"Type\":\"Authentication\",\"Success\":false}\0"));
+                }
+            }
+            finally
+            {
+                connections.ForEach(c => c.Dispose());
+                range.Stop();
+            }
+        }
+
+        [Fact]
+        public void ASocketIsReusedWhileLiveAndMadeAnewOnceThePeerHasClosed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var at = (IPEndPoint)listener.LocalEndpoint;
+            var socket = new Net.Socket();
+            try
+            {
+                Assert.True(socket.Connect(at, out _));
+                using (var peer = listener.AcceptSocket())
+                {
+                    Assert.True(socket.Connect(at, out string error), error);
+                    Assert.True(socket.Send(new byte[] { 7 }, out _));
+                    Assert.Equal(1, peer.Receive(new byte[1]));
+                }
+                Assert.Equal(0, socket.Receive(new byte[8], 0, 8, out _));
+                Assert.True(socket.Connect(at, out string again), again);
+                Assert.True(listener.Pending());
+            }
+            finally
+            {
+                socket.Dispose();
+                listener.Stop();
+            }
         }
     }
 }

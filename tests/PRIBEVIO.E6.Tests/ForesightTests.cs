@@ -43,10 +43,12 @@ namespace PRIBEVIO.E6.Tests
             Thread.Sleep(500);
         }
 
-        private void Play(Player player, string round, double distance, int holeIndex = 0, bool endedInHole = false, double segmentScore = 0)
+        private void Play(Player player, string round, double distance, int holeIndex = 0, bool endedInHole = false, double segmentScore = 0, bool truSimLast = false)
         {
             Send(Game.Setup(player.E6Guid));
-            Send(Game.Finished(player.E6Guid, round, distance, holeIndex, endedInHole, segmentScore));
+            var finished = Game.Finished(player.E6Guid, round, distance, holeIndex, endedInHole, segmentScore);
+            // E6's TruSim report of the shot may come after the shot's finalize on the Range socket.
+            Send(truSimLast ? finished.Where((_, i) => i != 1).Append(finished[1]).ToArray() : finished);
             WebStandIn.WaitFor("POST /api/shot/club ", ++uploads);
         }
 
@@ -56,7 +58,7 @@ namespace PRIBEVIO.E6.Tests
             StartRound("r1");
             Play(ann, "r1", 250);
             Play(bo, "r1", 200, endedInHole: true, segmentScore: -2);
-            Play(ann, "r1", 10, endedInHole: true, segmentScore: 0);
+            Play(ann, "r1", 10, endedInHole: true, segmentScore: 0, truSimLast: true);
             Play(ann, "r1", 300, holeIndex: 1, endedInHole: true, segmentScore: -1);
             Play(bo, "r1", 220, holeIndex: 1, endedInHole: true, segmentScore: 1);
             E6.Send(Game.Menus);

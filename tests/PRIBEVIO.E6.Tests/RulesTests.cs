@@ -1,5 +1,10 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json;
 using PRIBEVIO.E6.Foresight.MessagesToForesight;
 using PRIBEVIO.E6.FlightEquation;
+using PRIBEVIO.E6.Players;
+using PRIBEVIO.E6.TruSimAPI.MessagesFromE6;
 using PRIBEVIO.E6.TruSimAPI.MessagesToE6;
 using PRIBEVIO.SDK;
 using Xunit;
@@ -43,6 +48,20 @@ namespace PRIBEVIO.E6.Tests
             foreach (double diff in new[] { -3, -2, -1, 0, 1, 2, 1.9, -0.5, 5 })
                 session.AddHoleScore(diff);
             Assert.Equal((1, 1, 1, 2, 2, 1), (session.Albatrosses, session.Eagles, session.Birdies, session.Pars, session.Bogeys, session.DoubleBogeys));
+        }
+
+        [Fact]
+        public void AcknowledgementsOfTheHandshakeAndTheEnvironmentRequestParse()
+        {
+            foreach (var command in new[] { "Handshake", "GetEnvironmentData", "SendShot" })
+                Assert.Equal(command, JsonConvert.DeserializeObject<BaseACK>("{\"Type\":\"ACK\",\"SubType\":\"" + command + "\",\"Details\":\"Success.\"}").SubType.ToString());
+        }
+
+        [Fact]
+        public void EveryLoginFailureHasATextToShow()
+        {
+            foreach (var failure in Enum.GetValues<FSXLoginResponse>().Where(r => r != FSXLoginResponse.Success))
+                Assert.False(string.IsNullOrWhiteSpace(failure.ToStringToShowUser()));
         }
 
         [Fact]

@@ -85,7 +85,9 @@ namespace PRIBEVIO.E6.Tests
         {
             ReadyForShot(Game.Environment());
             int before = E6.Lines("trusim> ").Length;
-            Host.Device.Putt(new PuttBallLaunch { BallSpeedMPH = 5, LaunchAngleDeg = 4, AzimuthDeg = 2 }, new PuttBallData { TotalSpinRPM = 100 }, new PuttDownSwingData { ClubSpeedMPH = 4, FaceAngleDeg = 0.5, HorizontalPathDeg = 1 });
+            var launch = new PuttBallLaunch { BallSpeedMPH = 5, LaunchAngleDeg = 4, AzimuthDeg = 2 };
+            var downSwing = new PuttDownSwingData { ClubSpeedMPH = 4, FaceAngleDeg = 0.5, HorizontalPathDeg = 1 };
+            Host.Device.Putt(launch, new PuttBallData { TotalSpinRPM = 100 }, downSwing);
             var sent = SentAfter(before, 600);
 
             Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData", "SetBallData", "SetClubData", "SetBallTrajectoryData", "SendShot" }, Types(sent));
@@ -93,6 +95,13 @@ namespace PRIBEVIO.E6.Tests
             Assert.Equal((4.0, 0.5, 1.0), ((double)sent[3]["ClubData"]["ClubHeadSpeed"], (double)sent[3]["ClubData"]["ClubAngleFace"], (double)sent[3]["ClubData"]["ClubAnglePath"]));
             var stop = sent[4]["BallTrajectoryData"].Last["Position"].Select(p => (double)p).ToArray();
             Assert.InRange(stop[1], 5, 30);
+
+            // A downswing with no putt launch since the last putt, or before its ball data, sends no putt.
+            before = E6.Lines("trusim> ").Length;
+            Host.Device.ShotHandler.OnPuttDownSwingData(downSwing);
+            Host.Device.ShotHandler.OnPuttBallLaunch(launch);
+            Host.Device.ShotHandler.OnPuttDownSwingData(downSwing);
+            Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData" }, Types(SentAfter(before, 600)));
         }
 
         [Fact]

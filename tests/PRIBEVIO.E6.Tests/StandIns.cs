@@ -65,6 +65,11 @@ namespace PRIBEVIO.E6.Tests
         /// </summary>
         public static StandIn E6Waiting() => new StandIn(Program("E6Connect"), "2484 busy", "2483 busy");
 
+        /// <summary>
+        /// The E6 stand-in serving TruSim while the test holds the Range port.
+        /// </summary>
+        public static StandIn E6WithoutRange() => new StandIn(Program("E6Connect"), "2484 busy", "listening on 127.0.0.1:2483");
+
         public static StandIn Web() => new StandIn(Program("WebServices"), "stand-in ready");
 
         public bool Exited => process.HasExited;

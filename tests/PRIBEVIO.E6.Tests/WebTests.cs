@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using PRIBEVIO.E6.Players;
 using Xunit;
 using WebE6 = PRIBEVIO.E6.WebServices.E6;
@@ -56,6 +57,17 @@ namespace PRIBEVIO.E6.Tests
                 Assert.False(refused.Successful);
                 Assert.Null(refused.ResponseSuccess);
                 Assert.False(string.IsNullOrWhiteSpace(refused.ResponseError.detail));
+            }
+
+            // A service that cannot be reached throws its network error.
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            try
+            {
+                Assert.Throws<WebException>(() => WebE6.GetMe(new Requests.Secure.GetMe { AuthBearerToken = "bad" }));
+            }
+            finally
+            {
+                Web.Ensure();
             }
         }
 

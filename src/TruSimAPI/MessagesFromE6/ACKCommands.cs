@@ -5,6 +5,8 @@ namespace PRIBEVIO.E6.TruSimAPI.MessagesFromE6
     /// </summary>
     internal enum ACKCommands
     {
+        Handshake,
+        GetEnvironmentData,
         SetBallTrajectory,
         SetBallData,
         SetClubData,
