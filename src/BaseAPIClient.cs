@@ -48,10 +48,10 @@ namespace PRIBEVIO.E6
       {
          // The label is taken from the handler type's name, so a handler whose name contains
          // neither marker is labelled as unknown.
-         string hf = typeof(THandler).FullName.SafeTrim().ToUpper();
-         if (hf.Contains("RANGEAPI"))
+         string handlerName = typeof(THandler).FullName.SafeTrim().ToUpper();
+         if (handlerName.Contains("RANGEAPI"))
             HandlerType = "RangeAPI";
-         else if (hf.Contains("TRUSIM"))
+         else if (handlerName.Contains("TRUSIM"))
             HandlerType = "TruSim";
          else
          {
@@ -172,10 +172,9 @@ namespace PRIBEVIO.E6
       /// </summary>
       string GenerateSHA256String(string inputString)
       {
-         System.Security.Cryptography.SHA256 sha256 = System.Security.Cryptography.SHA256Managed.Create();
-         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(inputString);
-         byte[] hash;
-         hash = sha256.ComputeHash(bytes);
+         SHA256 sha256 = SHA256.Create();
+         byte[] bytes = Encoding.UTF8.GetBytes(inputString);
+         byte[] hash = sha256.ComputeHash(bytes);
          StringBuilder result = new StringBuilder();
          for (int i = 0; i < hash.Length; i++)
          {
@@ -281,7 +280,7 @@ namespace PRIBEVIO.E6
             Console.WriteLine("============================" + GetType() + " message received: " + message);
          // Every message must be JSON with a Type property, or this throws to the read loop.
          var m = JObject.Parse(message);
-         var type = ((object)m.Property("Type").Value).ToString();
+         var type = m.Property("Type").Value.ToString();
 
          switch (type)
          {
@@ -292,7 +291,7 @@ namespace PRIBEVIO.E6
             case "Handshake":
             {
                // Auth
-               string hash = GenerateSHA256String(((object)m.Property("Challenge").Value).ToString() + this.secretKey);
+               string hash = GenerateSHA256String(m.Property("Challenge").Value.ToString() + this.secretKey);
                string challenge = "{\"Type\":\"Challenge\",\"Developer\":\"" + this.developerID.ToString("D") + "\",\"Hash\":\"" + hash + "\"}";
                SendMessage(challenge, false);
                return;
@@ -306,10 +305,10 @@ namespace PRIBEVIO.E6
                if (!authenticated) socket.Dispose();
                return;
             case "PongResponse":
-               AssertRT.AreEqual("Success", ((object)JObject.Parse(message).Property("Result").Value).ToString());
+               AssertRT.AreEqual("Success", m.Property("Result").Value.ToString());
                return;
             case "SimCommand":
-               switch (((object)m.Property("SubType").Value).ToString())
+               switch (m.Property("SubType").Value.ToString())
                {
                   case "Ping":
                      SendMessage("{\"Type\": \"Pong\"}", false);
@@ -317,10 +316,10 @@ namespace PRIBEVIO.E6
                }
                break;
             case "Warning":
-                  switch (((object)m.Property("Details").Value).ToString())
+                  switch (m.Property("Details").Value.ToString())
                   {
                      case "Unknown command.":
-                     switch (((object)m.Property("SubType").Value).ToString())
+                     switch (m.Property("SubType").Value.ToString())
                      {
                         // The simulator may not know the Handshake command; that warning is
                         // ignored.
