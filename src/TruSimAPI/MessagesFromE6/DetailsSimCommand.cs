@@ -12,11 +12,7 @@ namespace PRIBEVIO.E6.TruSimAPI.MessagesFromE6
         {
             public BallDetails Details { get; set; }
 
-            /// <summary>
-            /// The new modifier hides any member of the same name inherited from BaseSimCommand, so
-            /// code holding only the base type will not see this class.
-            /// </summary>
-            public new class BallDetails
+            public class BallDetails
             {
                 /// <summary>
                 /// Reuses the parameter types of the outgoing SetBallData and SetClubData messages,
@@ -44,7 +40,7 @@ namespace PRIBEVIO.E6.TruSimAPI.MessagesFromE6
             /// Handedness and ClubType are plain strings here, unlike the Handedness enum used by
             /// the roster callbacks, so values are not checked against a fixed set.
             /// </summary>
-            public new class PlayerDetails
+            public class PlayerDetails
             {
                 public string ClubType { get; set; }
                 public string Handedness { get; set; }
@@ -61,7 +57,7 @@ namespace PRIBEVIO.E6.TruSimAPI.MessagesFromE6
             /// Vector fields use Vec3, while the range callbacks use Vec3Array for positions, so
             /// the two message families are not interchangeable.
             /// </summary>
-            public new class EnvironmentDetails
+            public class EnvironmentDetails
             {
                 public bool BallOnTee { get; set; }
                 public Vec3 BallPosition { get; set; }
