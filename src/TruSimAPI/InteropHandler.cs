@@ -2,7 +2,7 @@ using System;
 
 using Newtonsoft.Json;
 
-using ExternalState = PRIBEVIO.E6.TruSimAPI.MessagesFromE6.DetailsSimCommand.EnvironmentData;
+using EnvironmentData = PRIBEVIO.E6.TruSimAPI.MessagesFromE6.DetailsSimCommand.EnvironmentData;
 using Shot = PRIBEVIO.E6.TruSimAPI.MessagesFromE6.DetailsSimCommand.Shot;
 
 namespace PRIBEVIO.E6.TruSimAPI;
@@ -55,7 +55,7 @@ class InteropHandler : IBaseAPIHandler
 
                     // Uses strict default settings, so SubType must parse into a known SimCommands
                     // value before dispatch.
-                    var baseSim = Deserialize2<BaseSimCommand>(ref raw);
+                    var baseSim = DeserializeBase<BaseSimCommand>(ref raw);
 
                     switch (baseSim.SubType)
                     {
@@ -63,7 +63,7 @@ class InteropHandler : IBaseAPIHandler
                             throw new UnhandledE6MessageException(baseSim.SubType);
 
                         case SimCommands.EnvironmentDataModified:
-                            var data = Deserialize<ExternalState>(ref raw);
+                            var data = Deserialize<EnvironmentData>(ref raw);
                             // Replaces the whole environment object on the current game; no fields
                             // are merged.
                             StateMachine.CurrentGame.TruSimEnvironment = data;
@@ -83,7 +83,7 @@ class InteropHandler : IBaseAPIHandler
                         case SimCommands.PlayerDataModified:
 
                             // Parsed for validation only; player changes do not update any state.
-                            var data2 = Deserialize<DetailsSimCommand.Player>(ref raw);
+                            Deserialize<DetailsSimCommand.Player>(ref raw);
                             break;
 
                         case SimCommands.ShotComplete:
@@ -166,7 +166,7 @@ class InteropHandler : IBaseAPIHandler
         }
     }
 
-    private static T Deserialize2<T>(ref string raw)
+    private static T DeserializeBase<T>(ref string raw)
     {
         try
         {
