@@ -234,17 +234,15 @@ namespace PRIBEVIO.E6.WebServices
 				ResponseError = responseError;
 				ResponseSuccess = responseSuccess;
 
-				// The names are swapped: IsError is true when there is no error, so Successful
-				// ends up meaning "no error present".
-				var IsError = ResponseError == null;
-				var IsSuccess = ResponseSuccess == null;
+				var noError = ResponseError == null;
+				var noSuccess = ResponseSuccess == null;
 
 				// Will throw if not exclusively either a success or an error
-				if (IsError == IsSuccess)
+				if (noError == noSuccess)
 					throw new Exception("Response must have either a Success or Error member - not both, and not neither");
 
 				// successful when there is no error
-				Successful = IsError;
+				Successful = noError;
 			}
 		}
 
