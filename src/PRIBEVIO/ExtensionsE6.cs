@@ -12,34 +12,34 @@ namespace PRIBEVIO
 {
    public static class ExtensionsE6
    {
-      internal static void AddHoleScore(this EndSession pThis, double diff)
+      internal static void AddHoleScore(this EndSession session, double diff)
       {
          // The difference is truncated toward zero, so 1.9 counts as a bogey and -0.5 as a par;
          // anything beyond -3..2 falls to the default and is not counted.
          switch ((int)diff)
          {
-            case -3: pThis.Albatrosses++; break;
-            case -2: pThis.Eagles++; break;
-            case -1: pThis.Birdies++; break;
-            case 0: pThis.Pars++; break;
-            case 1: pThis.Bogeys++; break;
-            case 2: pThis.DoubleBogeys++; break;
+            case -3: session.Albatrosses++; break;
+            case -2: session.Eagles++; break;
+            case -1: session.Birdies++; break;
+            case 0: session.Pars++; break;
+            case 1: session.Bogeys++; break;
+            case 2: session.DoubleBogeys++; break;
             // Scores outside albatross..double bogey are left uncounted here.
             default: AppBase.TryToBreak(); break;
          }
       }
-      internal static void AddShot(this EndSession pThis, int hole, double drive)
+      internal static void AddShot(this EndSession session, int hole, double drive)
       {
-         pThis.TotalShots++;
-         pThis.TotalDistance_M += drive;
+         session.TotalShots++;
+         session.TotalDistance_M += drive;
          // The average is recomputed from running totals on every shot, so it stays exact without
          // keeping each drive; TotalShots is incremented first, so the division is never by zero.
-         pThis.DriveAvg_M = pThis.TotalDistance_M / pThis.TotalShots;
+         session.DriveAvg_M = session.TotalDistance_M / session.TotalShots;
          // Strictly greater, so on a tie the earlier hole keeps the longest-drive record.
-         if (drive > pThis.LongestDrive_M)
+         if (drive > session.LongestDrive_M)
          {
-            pThis.LongestDrive_M = drive;
-            pThis.LongestDriveHole = hole;
+            session.LongestDrive_M = drive;
+            session.LongestDriveHole = hole;
          }
       }
 
@@ -168,7 +168,7 @@ namespace PRIBEVIO
          }
          // Runs after either sign-in path; the update call uses the bearer token just stored on
          // the player.
-         bool E6UpsertUpdateUser(out string errorToShowUser2)
+         bool E6UpsertUpdateUser(out string errorToShowUser)
          {
             var updateResult = WebE6.UpdateUser(new WebE6.API.Requests.UpdateUser()
             {
@@ -189,11 +189,11 @@ namespace PRIBEVIO
                string error = "Error updating E6 user: " + updateResult.ResponseError.detail;
                Console.WriteLine("===========ERROR: " + error);
                AppBase.TryToBreak();
-               errorToShowUser2 = error;
+               errorToShowUser = error;
             }
             else
             {
-               errorToShowUser2 = null;
+               errorToShowUser = null;
             }
 
             return result;
