@@ -31,7 +31,7 @@ namespace PRIBEVIO.E6
       /// Upper-case trimmed guids of players still waiting for an add confirmation from the
       /// simulator.
       /// </summary>
-      readonly System.Collections.Generic.List<string> playersAddedToE6 = new System.Collections.Generic.List<string>();
+      readonly List<string> playersAddedToE6 = new List<string>();
       readonly object playersAddedToE6Lock = new object();
 
       public DataManager(
@@ -44,7 +44,7 @@ namespace PRIBEVIO.E6
          this.facade = facade;
          this.stateMachine = new GameState(this.playerDataSource, gameInProgressChanged);
          this.handlerE6Range = new RangeAPI.InteropHandler(this.stateMachine, this.playerDataSource, OnE6ConfirmedPlayerAdded);
-         this.handlerE6TruSim = new PRIBEVIO.E6.TruSimAPI.InteropHandler(this.stateMachine);
+         this.handlerE6TruSim = new TruSimAPI.InteropHandler(this.stateMachine);
          this.truSimConnection = new TruSimAPI.Connection(e6ProcessManager, this.handlerE6TruSim, this.OnTruSimAPIConnected);
          this.rangeApiConnection = new RangeAPI.Connection(e6ProcessManager, this.handlerE6Range, this.OnRangeAPIConnected);
          // Set after both connections exist, because the handler needs the range connection to
@@ -187,16 +187,16 @@ namespace PRIBEVIO.E6
 
       #region Devices
       /// <summary>
-      /// Any existing handler is always disposed first, so a device never keeps two handlers; arg2
-      /// tells whether the device is now connected.
+      /// Any existing handler is always disposed first, so a device never keeps two handlers;
+      /// connected tells whether the device is now connected.
       /// </summary>
-      private void ConnectionStateChange(DeviceSlot arg1, bool arg2)
+      private void ConnectionStateChange(DeviceSlot slot, bool connected)
       {
          lock (this.connectingLock)
          {
-            (arg1.Device.ShotHandler as SDKHandler)?.Dispose();
-            arg1.Device.ShotHandler = arg2
-               ? new SDKHandler(arg1.Device, PRIBEVIO.SDK.BallType.Normal, GetEnvironment, this.truSimConnection, this.stateMachine)
+            (slot.Device.ShotHandler as SDKHandler)?.Dispose();
+            slot.Device.ShotHandler = connected
+               ? new SDKHandler(slot.Device, PRIBEVIO.SDK.BallType.Normal, GetEnvironment, this.truSimConnection, this.stateMachine)
                : null;
          }
       }
@@ -205,10 +205,9 @@ namespace PRIBEVIO.E6
       {
          var game = this.stateMachine.CurrentGame;
          var shot = this.stateMachine.ShotInProgress;
-         var windDirectionDegrees = shot.Setup.Params.WindDirection;
          // Multiplied by 0.44704 (mph to m/s); for example, 10 gives 4.47.
-         double windSpeedMph = shot.Setup.Params.WindSpeed * 0.44704;
-         var windAngleDegrees = windDirectionDegrees;
+         double windSpeedMps = shot.Setup.Params.WindSpeed * 0.44704;
+         var windAngleDegrees = shot.Setup.Params.WindDirection;
          var altimeter = dev.HasAltimeter ? dev.Altimeter : null;
          // 80°F is used when there is no altimeter; for example, 25°C becomes 77°F.
          double temperatureF = altimeter == null ? 80.0 : altimeter.TemperatureDegC * (9.0 / 5.0) + 32.0;
@@ -220,11 +219,11 @@ namespace PRIBEVIO.E6
             // Elevation minus elevation-to-pin, converted from feet to metres; for example, 1000
             // ft becomes 304.8 m.
             double elevationM = (game.TruSimEnvironment.Details.Elevation - shot.Setup.Params.ElevationToPin) * 0.3048;
-            pressurePSI = AirPressureAndTempAtAltitude.GetPSI(elevationM, out double targetTempC);
+            pressurePSI = AirPressureAndTempAtAltitude.GetPSI(elevationM, out _);
          }
          double humidityPercent = 70.0;
 
-         return new PRIBEVIO.SDK.FlightEquation.Environment(windSpeedMph, windAngleDegrees, temperatureF, pressurePSI, humidityPercent);
+         return new PRIBEVIO.SDK.FlightEquation.Environment(windSpeedMps, windAngleDegrees, temperatureF, pressurePSI, humidityPercent);
       }
       #endregion
 
