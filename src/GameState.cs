@@ -499,13 +499,13 @@ namespace PRIBEVIO.E6
 					else
 					{
 						// not our current round, let's find a game we were playing
-						var endedGames = EndedGames.Where(x => x.Round != null && x.Round.round_id == report.round_id).ToArray();
+						var matchingGames = EndedGames.Where(x => x.Round != null && x.Round.round_id == report.round_id).ToArray();
 						// Zero or several ended games matching the round id break into the
 						// debugger and nothing is removed.
-						if (endedGames.Length == 1)
+						if (matchingGames.Length == 1)
 						{
 							// terminate an obsolete game
-							this.endedGames.Remove(endedGames[0]);
+							endedGames.Remove(matchingGames[0]);
 						}
 						else
 						{
@@ -547,9 +547,9 @@ namespace PRIBEVIO.E6
 			lock (shotsLock)
 			{
 				// search from latest to oldest
-				for (int I = currentShots.Count - 1; I >= 0; I--)
+				for (int i = currentShots.Count - 1; i >= 0; i--)
 				{
-					var shot = currentShots[I];
+					var shot = currentShots[i];
 					if (shot.PlayerID == report.player_id && shot.Completed != null)
 					{
 						found = shot;
