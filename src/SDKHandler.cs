@@ -114,9 +114,9 @@ namespace PRIBEVIO.E6
                 truSimConnection.SetConfigData(true);
             }
 
-            private void LogTime(string Message)
+            private void LogTime(string message)
             {
-                Console.WriteLine(string.Format("___________ {0} : {1}", (DateTime.Now - dtBallLaunch).TotalMilliseconds, Message));
+                Console.WriteLine(string.Format("___________ {0} : {1}", (DateTime.Now - dtBallLaunch).TotalMilliseconds, message));
             }
 
             internal static void Normalize(ref Vec3 vec3)
@@ -146,11 +146,11 @@ namespace PRIBEVIO.E6
 
                 // Passing X before Y measures the angle from the +Y axis toward +X, instead of
                 // from +X.
-                var degAngle = Math.Atan2(RelE6.X, RelE6.Y);
+                var radAngle = Math.Atan2(RelE6.X, RelE6.Y);
 
-                Console.WriteLine("RelE6 Atan2: " + degAngle);
+                Console.WriteLine("RelE6 Atan2: " + radAngle);
 
-                var degSimpleAngle = ToDegrees(degAngle);
+                var degSimpleAngle = ToDegrees(radAngle);
                 Console.WriteLine("RelE6 Degrees: " + degSimpleAngle);
 
                 degSimpleAngle = Interpolate.NormalizeDegrees(degSimpleAngle);
@@ -207,18 +207,18 @@ namespace PRIBEVIO.E6
             {
 
                 var points = new List<SetBallTrajectoryData.Point>();
-                for (int x = 0; x < fromFE.Length; x++)
+                for (int i = 0; i < fromFE.Length; i++)
                 {
-                    var pt = fromFE[x];
+                    var pt = fromFE[i];
                     var time = pt.Time_seconds;
                     var z = meters2feet(pt.Z_meters);
-                    var xx = meters2feet(pt.X_meters);
+                    var x = meters2feet(pt.X_meters);
                     var y = meters2feet(pt.Y_meters);
 
                     // The axes are reordered to Z, X, Y when passed to the simulator, after each
                     // one is converted from meters to feet.
-                    points.Add(new SetBallTrajectoryData.Point { Time = time, Position = new[] { z, xx, y } });
-                    Console.WriteLine(string.Format("Point {0} - time {1:F3}: {2:F3},  {3:F3},  {4:F3}  -  index {5}", x.LeadZeroes(3), time, z, xx, y, pt.Index));
+                    points.Add(new SetBallTrajectoryData.Point { Time = time, Position = new[] { z, x, y } });
+                    Console.WriteLine(string.Format("Point {0} - time {1:F3}: {2:F3},  {3:F3},  {4:F3}  -  index {5}", i.LeadZeroes(3), time, z, x, y, pt.Index));
                 }
                 return points;
             }
@@ -360,11 +360,11 @@ namespace PRIBEVIO.E6
                     return;
                 }
                 // let the state machine worry about deal with this variable
-                var evn = this.getEnvironmentCallback(device);
+                var env = this.getEnvironmentCallback(device);
                 // SdkHandlerShotCompleted is passed in as the completion callback. It takes
                 // sdkLock again, which works because the callback runs on this same thread and
                 // Monitor locks are re-entrant.
-                currentShotHandler.SDKCallbacksComplete(truSimConnection, ballType, evn, SdkHandlerShotCompleted, stateMachine, ballLaunch, spin);
+                currentShotHandler.SDKCallbacksComplete(truSimConnection, ballType, env, SdkHandlerShotCompleted, stateMachine, ballLaunch, spin);
             }
         }
 
@@ -404,7 +404,7 @@ namespace PRIBEVIO.E6
 
         #endregion
 
-        #region puTT
+        #region putt
 
         void IShotHandler.OnPuttBallLaunch(PuttBallLaunch puttBallLaunch)
         {
@@ -463,8 +463,8 @@ namespace PRIBEVIO.E6
                     return;
                 }
                 //let the state machine worry about deal with this variable
-                var evn = this.getEnvironmentCallback(this.device);
-                currentShotHandler.SDKCallbacksCompletePutt(truSimConnection, ballType, evn, SdkHandlerShotCompleted, puttBallData, puttBallLaunch, puttDownSwingData);
+                var env = this.getEnvironmentCallback(this.device);
+                currentShotHandler.SDKCallbacksCompletePutt(truSimConnection, ballType, env, SdkHandlerShotCompleted, puttBallData, puttBallLaunch, puttDownSwingData);
             }
         }
 
