@@ -55,8 +55,7 @@ namespace PRIBEVIO.E6.Foresight
 
                 if (otherCall != null)
                 {
-                    string dummy;
-                    if (!otherCall.Run(out dummy, sessionID))
+                    if (!otherCall.Run(out _, sessionID))
                     {
                         return false;
                     }
@@ -65,8 +64,7 @@ namespace PRIBEVIO.E6.Foresight
                 // The session is ended with the ID the new start returned.
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(new MessagesToForesight.EndSession(sessionID));
                 var endCall = new EndSession(CallInfo.FSAuthToken, sessionID, json);
-                string dummy2;
-                if (!endCall.Run(out dummy2))
+                if (!endCall.Run(out _))
                 {
                     return false;
                 }

@@ -65,7 +65,6 @@ namespace PRIBEVIO.E6.Foresight.ServerCalls
                 }
 
                 var request = WebRequest.Create(Url) as HttpWebRequest;
-                HttpWebResponse response = null;
 
                 request.ContentType = "application/json";
                 request.Method = "POST";
@@ -77,7 +76,7 @@ namespace PRIBEVIO.E6.Foresight.ServerCalls
                     streamWriter.Write(toWrite);
                 }
 
-                response = request.GetResponse() as HttpWebResponse;
+                var response = request.GetResponse() as HttpWebResponse;
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
                     string rawResponse = reader.ReadToEnd();
