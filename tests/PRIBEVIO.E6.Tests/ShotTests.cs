@@ -23,11 +23,12 @@ namespace PRIBEVIO.E6.Tests
         }
 
         /// <summary>
-        /// The TruSim messages sent after the given number of them, once the shot has settled.
+        /// The TruSim messages sent after the given number of them: after a fixed wait, then up to ten seconds more until the expected count has come.
         /// </summary>
-        private JObject[] SentAfter(int before, int waitMs = 1200)
+        private JObject[] SentAfter(int before, int waitMs = 0, int expected = 0)
         {
             Thread.Sleep(waitMs);
+            for (int i = 0; i < 200 && E6.Lines("trusim> ").Length < before + expected; i++) Thread.Sleep(50);
             return E6.Lines("trusim> ").Skip(before).Select(JObject.Parse).ToArray();
         }
 
@@ -39,7 +40,7 @@ namespace PRIBEVIO.E6.Tests
             ReadyForShot(Game.Environment(windX: 0.6, windY: -0.8));
             int before = E6.Lines("trusim> ").Length;
             Host.Device.Swing(new BallLaunch { BallSpeedMPH = 150, LaunchAngleDeg = 11, AzimuthDeg = 1 }, Spin, Club);
-            var sent = SentAfter(before);
+            var sent = SentAfter(before, expected: 8);
 
             Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData", "SetBallData", "SetClubData", "SetBallTrajectoryData", "SendShot", "SetClubData", "UpdateShotData" }, Types(sent));
             Assert.True((bool)sent[1]["ConfigData"]["SendsTrajectory"]);
@@ -59,13 +60,13 @@ namespace PRIBEVIO.E6.Tests
             ReadyForShot(Game.Environment());
             int before = E6.Lines("trusim> ").Length;
             Host.Device.Swing(new BallLaunch { BallSpeedMPH = 90, LaunchAngleDeg = 3, AzimuthDeg = 0 }, Spin, Club);
-            var low = SentAfter(before);
+            var low = SentAfter(before, expected: 7);
             Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData", "SetBallData", "SetClubData", "SendShot", "SetClubData", "UpdateShotData" }, Types(low));
             Assert.False((bool)low[1]["ConfigData"]["SendsTrajectory"]);
 
             before = E6.Lines("trusim> ").Length;
             Host.Device.Swing(new BallLaunch { BallSpeedMPH = 90, LaunchAngleDeg = 3.1, AzimuthDeg = 0 }, Spin, Club);
-            var points = SentAfter(before).Single(m => (string)m["Type"] == "SetBallTrajectoryData")["BallTrajectoryData"];
+            var points = SentAfter(before, expected: 8).Single(m => (string)m["Type"] == "SetBallTrajectoryData")["BallTrajectoryData"];
             Assert.True(points.Count() > 10);
             Assert.All(points.SelectMany(p => p["Position"]), v => Assert.True(double.IsFinite((double)v)));
         }
@@ -76,7 +77,7 @@ namespace PRIBEVIO.E6.Tests
             ReadyForShot(Game.Environment());
             int before = E6.Lines("trusim> ").Length;
             Host.Device.Swing(new BallLaunch { BallSpeedMPH = 150, LaunchAngleDeg = 11 }, Spin, new ClubData { ClubSpeedMPH = 250, FaceAngleDeg = -20 });
-            var club = SentAfter(before).Last(m => (string)m["Type"] == "SetClubData")["ClubData"];
+            var club = SentAfter(before, expected: 8).Last(m => (string)m["Type"] == "SetClubData")["ClubData"];
             Assert.Equal((200.0, -15.0, 0.0), ((double)club["ClubHeadSpeed"], (double)club["ClubAngleFace"], (double)club["ClubAnglePath"]));
         }
 
@@ -88,7 +89,7 @@ namespace PRIBEVIO.E6.Tests
             var launch = new PuttBallLaunch { BallSpeedMPH = 5, LaunchAngleDeg = 4, AzimuthDeg = 2 };
             var downSwing = new PuttDownSwingData { ClubSpeedMPH = 4, FaceAngleDeg = 0.5, HorizontalPathDeg = 1 };
             Host.Device.Putt(launch, new PuttBallData { TotalSpinRPM = 100 }, downSwing);
-            var sent = SentAfter(before, 600);
+            var sent = SentAfter(before, expected: 6);
 
             Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData", "SetBallData", "SetClubData", "SetBallTrajectoryData", "SendShot" }, Types(sent));
             Assert.Equal((5.0, 2.0, -100.0), ((double)sent[2]["BallData"]["BallSpeed"], (double)sent[2]["BallData"]["LaunchDirection"], (double)sent[2]["BallData"]["BackSpin"]));
@@ -101,7 +102,7 @@ namespace PRIBEVIO.E6.Tests
             Host.Device.ShotHandler.OnPuttDownSwingData(downSwing);
             Host.Device.ShotHandler.OnPuttBallLaunch(launch);
             Host.Device.ShotHandler.OnPuttDownSwingData(downSwing);
-            Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData" }, Types(SentAfter(before, 600)));
+            Assert.Equal(new[] { "GetEnvironmentData", "SetConfigData" }, Types(SentAfter(before, 600, 2)));
         }
 
         [Fact]
