@@ -23,12 +23,12 @@ namespace PRIBEVIO.E6.Tests
         }
 
         /// <summary>
-        /// The TruSim messages sent after the given number of them: after a fixed wait, then up to ten seconds more until the expected count has come.
+        /// The TruSim messages sent after the given number of them, after a fixed wait and then until the expected count has come (at most ten seconds more).
         /// </summary>
         private JObject[] SentAfter(int before, int waitMs = 0, int expected = 0)
         {
             Thread.Sleep(waitMs);
-            for (int i = 0; i < 200 && E6.Lines("trusim> ").Length < before + expected; i++) Thread.Sleep(50);
+            if (expected > 0) E6.WaitFor("trusim> ", before + expected, 10000);
             return E6.Lines("trusim> ").Skip(before).Select(JObject.Parse).ToArray();
         }
 
